@@ -1,0 +1,199 @@
+// Stand-in for Xamarin.Forms' Android platform, run headless: platform services, the system
+// resources, and a "renderer" that shows the current page and answers dialogs.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net.Http;
+using System.Reflection;
+using System.Threading;
+using System.Threading.Tasks;
+using Android.App;
+using Android.OS;
+using Xamarin.Forms.Internals;
+
+namespace Xamarin.Forms
+{
+    public static class Forms
+    {
+        public static bool IsInitialized { get; private set; }
+
+        public static void Init(Activity activity, Bundle bundle)
+        {
+            Device.PlatformServices = new HeadlessPlatformServices();
+            Device.SetIdiom(TargetIdiom.Phone);
+            DependencyService.Register<ISystemResourcesProvider, HeadlessSystemResources>();
+            IsInitialized = true;
+        }
+    }
+
+    class HeadlessSystemResources : ISystemResourcesProvider
+    {
+        public IResourceDictionary GetSystemResources() => new ResourceDictionary();
+    }
+
+    class HeadlessTicker : Ticker
+    {
+        protected override void EnableTimer()
+        {
+        }
+
+        protected override void DisableTimer()
+        {
+        }
+    }
+
+    class HeadlessPlatformServices : IPlatformServices
+    {
+        // Main-thread calls run at once, on the caller's thread.
+        public bool IsInvokeRequired => false;
+
+        public void BeginInvokeOnMainThread(Action action) => action();
+
+        public Ticker CreateTicker() => new HeadlessTicker();
+
+        public Assembly[] GetAssemblies() => AppDomain.CurrentDomain.GetAssemblies();
+
+        public string GetHash(string input) => GetMD5Hash(input);
+
+        public string GetMD5Hash(string input)
+        {
+            using (var md5 = System.Security.Cryptography.MD5.Create())
+                return string.Concat(md5.ComputeHash(System.Text.Encoding.UTF8.GetBytes(input)).Select(b => b.ToString("x2")));
+        }
+
+        public double GetNamedSize(NamedSize size, Type targetElementType, bool useOldSizes)
+        {
+            switch (size)
+            {
+                case NamedSize.Micro: return 10;
+                case NamedSize.Small: return 14;
+                case NamedSize.Medium: return 17;
+                case NamedSize.Large: return 22;
+                case NamedSize.Title: return 24;
+                default: return 16;
+            }
+        }
+
+        public Color GetNamedColor(string name) => Color.Default;
+
+        public OSAppTheme RequestedTheme => OSAppTheme.Light;
+
+        public Task<Stream> GetStreamAsync(Uri uri, CancellationToken cancellationToken) => new HttpClient().GetStreamAsync(uri);
+
+        public IIsolatedStorageFile GetUserStoreForApplication() => throw new NotSupportedException();
+
+        public void OpenUriAction(Uri uri) => Console.WriteLine($"[Android] open {uri}");
+
+        public void StartTimer(TimeSpan interval, Func<bool> callback)
+        {
+            Timer timer = null;
+            timer = new Timer(_ =>
+            {
+                if (!callback())
+                    timer.Dispose();
+            }, null, interval, interval);
+        }
+
+        public string RuntimePlatform => Device.Android;
+
+        public void QuitApplication() => Android.OS.Process.KillProcess(Android.OS.Process.MyPid());
+
+        public SizeRequest GetNativeSize(VisualElement view, double widthConstraint, double heightConstraint) => new SizeRequest(new Size(0, 0));
+    }
+}
+
+namespace Xamarin.Forms.Platform.Android
+{
+    /// <summary>
+    /// The answers the user gives to dialogs, queued by a test or a try: bool for an alert,
+    /// string for a prompt or an action sheet. With nothing queued an alert is accepted and a
+    /// prompt or sheet cancelled.
+    /// </summary>
+    public static class Dialogs
+    {
+        public static Queue<object> Answers { get; } = new Queue<object>();
+
+        public static List<string> Shown { get; } = new List<string>();
+
+        static object Next(object otherwise) => Answers.Count > 0 ? Answers.Dequeue() : otherwise;
+
+        static void Print(string kind, string title, string message)
+        {
+            var text = $"{kind}: {title}{(string.IsNullOrEmpty(title) ? "" : " / ")}{message}";
+            Shown.Add(text);
+            Console.WriteLine($"[Android] {text}");
+        }
+
+        internal static void Subscribe(object owner)
+        {
+            MessagingCenter.Subscribe<Page, AlertArguments>(owner, Page.AlertSignalName, (page, args) =>
+            {
+                Print("Alert", args.Title, args.Message);
+                args.SetResult(args.Cancel == null || (bool)Next(true));
+            });
+            MessagingCenter.Subscribe<Page, PromptArguments>(owner, Page.PromptSignalName, (page, args) =>
+            {
+                Print("Prompt", args.Title, args.Message);
+                args.SetResult((string)Next(null));
+            });
+            MessagingCenter.Subscribe<Page, ActionSheetArguments>(owner, Page.ActionSheetSignalName, (page, args) =>
+            {
+                Print("ActionSheet", args.Title, string.Join(", ", args.Buttons));
+                args.SetResult((string)Next(args.Cancel));
+            });
+        }
+    }
+
+    public class FormsAppCompatActivity : Activity
+    {
+        Page _shown;
+
+        /// <summary>
+        /// The page on screen.
+        /// </summary>
+        public Page CurrentPage => _shown;
+
+        protected void LoadApplication(Application application)
+        {
+            Dialogs.Subscribe(this);
+            var main = application.MainPage;
+            main.IsPlatformEnabled = true;
+            if (main is Shell shell)
+            {
+                shell.Navigated += (s, e) => Show(ShellPage(shell));
+                application.ModalPushed += (s, e) => Show(e.Modal);
+                application.ModalPopped += (s, e) => Show(ShellPage(shell));
+                main.SendAppearing();
+                Show(ShellPage(shell));
+            }
+            else
+            {
+                Show(main);
+            }
+        }
+
+        /// <summary>
+        /// The page the Shell presents; the current content's page is created on first use.
+        /// </summary>
+        static Page ShellPage(Shell shell)
+        {
+            var modal = shell.Navigation.ModalStack.LastOrDefault();
+            if (modal != null)
+                return modal;
+            var section = shell.CurrentItem?.CurrentItem;
+            var page = ((IShellSectionController)section)?.PresentedPage;
+            return page ?? ((IShellContentController)section?.CurrentItem)?.GetOrCreateContent();
+        }
+
+        void Show(Page page)
+        {
+            if (page == null || page == _shown)
+                return;
+            _shown?.SendDisappearing();
+            _shown = page;
+            page.IsPlatformEnabled = true;
+            page.SendAppearing();
+        }
+    }
+}
