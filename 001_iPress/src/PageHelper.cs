@@ -141,7 +141,7 @@ namespace iPress
             await page.DisplayAlert(
                 title: title,
                 message: message,
-                accept: Resx.AppResources.OK
+                cancel: Resx.AppResources.OK
                 );
         }
 

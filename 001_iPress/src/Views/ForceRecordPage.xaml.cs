@@ -4,7 +4,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using iPress.Views.Base;
 using iPress.ViewModels;
 using iPress.Resx;
 using iPress.Models;
@@ -236,9 +235,9 @@ namespace iPress.Views
             dataPager.Source = null;
             dataPager.PageSize = 100;
             dataPager.Source = _infoVM.Records;
-            // Integer division drops the remainder. For example, 250 records give a page count of
-            // 2.
-            int page_count = _infoVM.Records.Count / 100;
+            // A last page that is not full counts too. For example, 250 records give a page count
+            // of 3.
+            int page_count = (_infoVM.Records.Count + 99) / 100;
             dataPager.PageCount = page_count > 0 ? page_count : 0;
         }
     }

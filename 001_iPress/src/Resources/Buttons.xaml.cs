@@ -1,0 +1,12 @@
+using Xamarin.Forms;
+
+namespace iPress.Resources
+{
+    public partial class Buttons : ResourceDictionary
+    {
+        public Buttons()
+        {
+            InitializeComponent();
+        }
+    }
+}

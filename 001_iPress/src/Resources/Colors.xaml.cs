@@ -1,0 +1,12 @@
+using Xamarin.Forms;
+
+namespace iPress.Resources
+{
+    public partial class Colors : ResourceDictionary
+    {
+        public Colors()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,12 @@
+using Xamarin.Forms;
+
+namespace iPress.Resources
+{
+    public partial class Convertes : ResourceDictionary
+    {
+        public Convertes()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace iPress.Services
+{
+    public interface ICloseAppService
+    {
+        void CloseApp();
+    }
+}
