@@ -41,8 +41,8 @@ namespace iPress.Views
             this.dataPager.Source = null;
             this.dataPager.PageSize = 100;
             this.dataPager.Source = _viewModel.Records;
-            // Whole pages only, e.g. 250 records give 250 / 100 = 2.
-            int pageCount = _viewModel.Records.Count / 100;
+            // A last page that is not full counts too, e.g. 250 records give 3.
+            int pageCount = (_viewModel.Records.Count + 99) / 100;
             this.dataPager.PageCount = pageCount > 0 ? pageCount : 0;
         }
         #endregion override
