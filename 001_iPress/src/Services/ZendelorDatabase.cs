@@ -118,19 +118,12 @@ namespace iPress.Services
                         info.AllCount > tool.AllCount || info.SoftVersion != tool.SoftVersion || info.HardVersion != tool.HardVersion)
                     {
                         await DeleteForceRecordsByToolIdAsync(info.Id);
-                        var newinfo = CreateInfoByTool(tool);
-                        newinfo.Id = info.Id;
-                        await DB.UpdateAsync(newinfo);
                     }
-                    else
-                    {
-                        var newinfo = CreateInfoByTool(tool);
-                        newinfo.Id = info.Id;
-                        await DB.UpdateAsync(newinfo);
-                    }
-                    // Returns the row as it was read before the update, so its counts and versions
-                    // are the previous stored values.
-                    return info;
+                    var newinfo = CreateInfoByTool(tool);
+                    newinfo.Id = info.Id;
+                    await DB.UpdateAsync(newinfo);
+                    // Returns the row as now stored, so its counts match the tool as just read.
+                    return newinfo;
                 }
                 else
                 {

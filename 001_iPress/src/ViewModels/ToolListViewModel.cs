@@ -38,6 +38,7 @@ namespace iPress.ViewModels
             _adapter.DeviceDiscovered += OnDeviceDiscovered;
             _adapter.ScanTimeoutElapsed += Adapter_ScanTimeoutElapsed;
             _adapter.DeviceDisconnected += OnDeviceDisconnected;
+            _adapter.DeviceConnectionLost += OnDeviceConnectionLost;
         }
 
         private void Adapter_ScanTimeoutElapsed(object sender, EventArgs e)
