@@ -125,8 +125,15 @@ namespace Xamarin.Forms.Platform.Android
             Console.WriteLine($"[Android] {text}");
         }
 
-        internal static void Subscribe(object owner)
+        static readonly object subscriber = new object();
+        static bool subscribed;
+
+        internal static void Subscribe()
         {
+            if (subscribed)
+                return;
+            subscribed = true;
+            var owner = subscriber;
             MessagingCenter.Subscribe<Page, AlertArguments>(owner, Page.AlertSignalName, (page, args) =>
             {
                 Print("Alert", args.Title, args.Message);
@@ -156,37 +163,51 @@ namespace Xamarin.Forms.Platform.Android
 
         protected void LoadApplication(Application application)
         {
-            Dialogs.Subscribe(this);
+            Dialogs.Subscribe();
             var main = application.MainPage;
             main.IsPlatformEnabled = true;
             if (main is Shell shell)
             {
-                shell.Navigated += (s, e) => Show(ShellPage(shell));
-                application.ModalPushed += (s, e) => Show(e.Modal);
-                application.ModalPopped += (s, e) => Show(ShellPage(shell));
+                // The Shell raises Navigated only after the new page appears, so its state and
+                // the pages added to it or removed are followed as well.
+                void Refresh() => Show(ShellPage(shell), Refresh);
+                shell.Navigated += (s, e) => Refresh();
+                shell.PropertyChanged += (s, e) =>
+                {
+                    if (e.PropertyName == Shell.CurrentStateProperty.PropertyName)
+                        Refresh();
+                };
+                shell.DescendantAdded += (s, e) => Refresh();
+                shell.DescendantRemoved += (s, e) => Refresh();
                 main.SendAppearing();
-                Show(ShellPage(shell));
+                Refresh();
             }
             else
             {
-                Show(main);
+                Show(main, null);
             }
         }
 
         /// <summary>
-        /// The page the Shell presents; the current content's page is created on first use.
+        /// The page the Shell presents: the top modal page, else the current section's page; the
+        /// current content's page is created on first use.
         /// </summary>
         static Page ShellPage(Shell shell)
         {
-            var modal = shell.Navigation.ModalStack.LastOrDefault();
+            var section = shell.CurrentItem?.CurrentItem;
+            if (section == null)
+                return null;
+            var modal = section.Navigation.ModalStack.LastOrDefault();
             if (modal != null)
                 return modal;
-            var section = shell.CurrentItem?.CurrentItem;
-            var page = ((IShellSectionController)section)?.PresentedPage;
-            return page ?? ((IShellContentController)section?.CurrentItem)?.GetOrCreateContent();
+            return ((IShellSectionController)section).PresentedPage ?? ((IShellContentController)section.CurrentItem)?.GetOrCreateContent();
         }
 
-        void Show(Page page)
+        /// <summary>
+        /// Shows a page as a renderer would; then looks again, as the page's appearing may have
+        /// navigated.
+        /// </summary>
+        void Show(Page page, Action lookAgain)
         {
             if (page == null || page == _shown)
                 return;
@@ -194,6 +215,7 @@ namespace Xamarin.Forms.Platform.Android
             _shown = page;
             page.IsPlatformEnabled = true;
             page.SendAppearing();
+            lookAgain?.Invoke();
         }
     }
 }
