@@ -49,6 +49,33 @@ namespace iPress.Tests
         public static SimulatedRadio Radio => (SimulatedRadio)CrossBluetoothLE.Current;
 
         /// <summary>
+        /// A new simulated tool in range, with its own name, SN and history of allCount crimps.
+        /// </summary>
+        public static SimulatedTool AddTool(string kind = "V1", int allCount = 45)
+        {
+            var sn = Guid.NewGuid().ToString("N").Substring(0, 8);
+            var tool = new SimulatedTool
+            {
+                Name = "T-" + sn,
+                Kind = kind,
+                Model = "ZP-300",
+                Sn = sn,
+                HardVersion = "H1",
+                SoftVersion = "S1",
+                PcbCount = allCount,
+                AllCount = allCount,
+                Count = allCount,
+                ServiceCount = 5000,
+                HasSensor = true,
+                ExpectForce = 700,
+                RatedPresure = 700,
+                Power = 77
+            };
+            Radio.Add(tool);
+            return tool;
+        }
+
+        /// <summary>
         /// Forgets the loaded settings, as a restarted app does.
         /// </summary>
         public static void ReloadSettings()
