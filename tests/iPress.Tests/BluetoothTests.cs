@@ -23,7 +23,7 @@ namespace iPress.Tests
             return (activity, vm);
         }
 
-        static async Task<(Droid.MainActivity, ToolViewModel)> Open(SimulatedTool tool)
+        internal static async Task<(Droid.MainActivity, ToolViewModel)> Open(SimulatedTool tool)
         {
             var (activity, list) = await Scan();
             var vm = list.Tools.Single(t => t.Id == tool.Id);
