@@ -29,6 +29,9 @@ namespace iPress.Tests
 
         public static MainActivity Start()
         {
+            // Tools that earlier tests left connected are let go, as when the app is closed.
+            foreach (var tool in Radio.Devices)
+                Radio.DisconnectDeviceAsync(tool);
             Dialogs.Answers.Clear();
             Dialogs.Shown.Clear();
             var activity = new MainActivity();

@@ -86,8 +86,8 @@ namespace iPress.Tests
             Assert.Equal(45, vm.Tool.AllCount);
             Assert.Equal("700 Bar", vm.Tool.ExpectForceString);
 
-            await Answer(vm.ChangeModelCommand, "ZP-310", () => tool.Model == "ZP-310");
-            Assert.Equal("ZP-310", vm.Tool.Model);
+            await Answer(vm.ChangeModelCommand, "ZP-310", () => vm.Tool.Model == "ZP-310");
+            Assert.Equal("ZP-310", tool.Model);
 
             await Answer(vm.ChangeSnCommand, null);
             Assert.Equal(tool.Sn, vm.Tool.Sn);
@@ -96,7 +96,8 @@ namespace iPress.Tests
             Assert.Equal("Alert: The value must be at least 1", Dialogs.Shown.Last());
             Assert.Equal(5000, tool.ServiceCount);
 
-            await Answer(vm.ChangeExpectForceCommand, "72.5", () => tool.ExpectForce == 725);
+            await Answer(vm.ChangeExpectForceCommand, "72.5", () => vm.Tool.ExpectForce == 72.5);
+            Assert.Equal(725, tool.ExpectForce);
             Assert.Equal("725 Bar", vm.Tool.ExpectForceString);
 
             await Answer(vm.MaintainCommand, false);

@@ -78,11 +78,12 @@ namespace iPress.Tests
             var tool = AppHost.AddTool(allCount: 45);
             var page = await OpenRecords(tool);
             await Sync(page);
-            await page.Navigation.PopAsync();
             tool.Crimp(700);
             tool.Crimp(710);
+            await page.Navigation.PopAsync();
             var detail = (ToolDetailPage)Shell.Current.CurrentPage;
-            await AppHost.Until(() => ((ViewModels.ToolViewModel)detail.BindingContext).Tool.AllCount == 47);
+            var vm = (ViewModels.ToolViewModel)detail.BindingContext;
+            await AppHost.Until(() => vm.Tool.AllCount == 47 && !vm.IsBusy);
 
             detail.Click(1);
             await AppHost.Until(() => Shell.Current.CurrentPage is ForceRecordPage);
