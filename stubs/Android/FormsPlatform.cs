@@ -16,14 +16,11 @@ namespace Xamarin.Forms
 {
     public static class Forms
     {
-        public static bool IsInitialized { get; private set; }
-
         public static void Init(Activity activity, Bundle bundle)
         {
             Device.PlatformServices = new HeadlessPlatformServices();
             Device.SetIdiom(TargetIdiom.Phone);
             DependencyService.Register<ISystemResourcesProvider, HeadlessSystemResources>();
-            IsInitialized = true;
         }
     }
 

@@ -30,7 +30,6 @@ namespace Plugin.BLE.Abstractions
 
     public enum AdvertisementRecordType
     {
-        CompleteLocalName = 0x09,
         UuidsComplete16Bit = 0x03
     }
 
@@ -52,7 +51,6 @@ namespace Plugin.BLE.Abstractions.Contracts
     public interface IBluetoothLE
     {
         event EventHandler<BluetoothStateChangedArgs> StateChanged;
-        BluetoothState State { get; }
         bool IsOn { get; }
         IAdapter Adapter { get; }
     }
@@ -65,10 +63,6 @@ namespace Plugin.BLE.Abstractions.Contracts
         event EventHandler ScanTimeoutElapsed;
         bool IsScanning { get; }
         ScanMode ScanMode { get; set; }
-        /// <summary>
-        /// Milliseconds a scan lasts.
-        /// </summary>
-        int ScanTimeout { get; set; }
         IReadOnlyList<IDevice> ConnectedDevices { get; }
         Task StartScanningForDevicesAsync();
         Task ConnectToDeviceAsync(IDevice device);
@@ -89,14 +83,12 @@ namespace Plugin.BLE.Abstractions.Contracts
 
     public interface IService
     {
-        Guid Id { get; }
         Task<ICharacteristic> GetCharacteristicAsync(Guid id);
     }
 
     public interface ICharacteristic
     {
         event EventHandler<CharacteristicUpdatedEventArgs> ValueUpdated;
-        Guid Id { get; }
         byte[] Value { get; }
         Task<bool> WriteAsync(byte[] data);
         Task StartUpdatesAsync();

@@ -66,6 +66,9 @@ namespace Plugin.BLE.Simulation
 
         public bool IsScanning { get; private set; }
         public ScanMode ScanMode { get; set; }
+        /// <summary>
+        /// Milliseconds a scan lasts.
+        /// </summary>
         public int ScanTimeout { get; set; } = 300;
 
         public IReadOnlyList<IDevice> ConnectedDevices => Devices.Where(d => d.State == DeviceState.Connected).ToList();

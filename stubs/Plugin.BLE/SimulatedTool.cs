@@ -132,14 +132,10 @@ namespace Plugin.BLE.Simulation
             return Task.FromResult<IService>(id == ServiceUuid.UuidFromPartial() ? this : null);
         }
 
-        Guid IService.Id => ServiceUuid.UuidFromPartial();
-
         public Task<ICharacteristic> GetCharacteristicAsync(Guid id)
         {
             return Task.FromResult<ICharacteristic>(id == (ServiceUuid + 1).UuidFromPartial() ? this : null);
         }
-
-        Guid ICharacteristic.Id => (ServiceUuid + 1).UuidFromPartial();
 
         public event EventHandler<CharacteristicUpdatedEventArgs> ValueUpdated;
         public byte[] Value { get; private set; }

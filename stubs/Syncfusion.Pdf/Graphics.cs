@@ -29,13 +29,7 @@ namespace Syncfusion.Pdf.Graphics
 
     public enum PdfCjkFontFamily
     {
-        HanyangSystemsGothicMedium,
-        HanyangSystemsShinMyeongJoMedium,
-        HeiseiKakuGothicW5,
         HeiseiMinchoW3,
-        MonotypeHeiMedium,
-        MonotypeSungLight,
-        SinoTypeSongLight,
         SinoTypeSongLightTaiwan
     }
 

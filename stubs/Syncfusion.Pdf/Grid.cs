@@ -34,7 +34,6 @@ namespace Syncfusion.Pdf.Grid
 
     public class PdfGridColumn
     {
-        public string HeaderText { get; set; }
         public PdfStringFormat Format { get; set; }
     }
 
@@ -62,7 +61,7 @@ namespace Syncfusion.Pdf.Grid
                 var header = new PdfGridRow();
                 foreach (DataColumn column in table.Columns)
                 {
-                    Columns.Add(new PdfGridColumn { HeaderText = column.ColumnName });
+                    Columns.Add(new PdfGridColumn());
                     header.Cells.Add(new PdfGridCell { Value = column.ColumnName });
                 }
                 Headers.Add(header);

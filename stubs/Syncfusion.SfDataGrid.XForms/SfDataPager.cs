@@ -1,6 +1,5 @@
 // Replacement for Syncfusion's SfDataPager (not served): it pages its source for real; PagedSource
 // holds the records of the current page. No renderer draws its buttons.
-using System;
 using System.Collections;
 using System.Linq;
 using Xamarin.Forms;
