@@ -86,8 +86,12 @@ namespace iPress.Tests
             Assert.Equal(45, vm.Tool.AllCount);
             Assert.Equal("700 Bar", vm.Tool.ExpectForceString);
 
+            // The layout's rows: model is the second, expected force the sixteenth.
+            var rows = ((StackLayout)((ScrollView)((StackLayout)page.Content).Children[1]).Content).Children;
+            Assert.True(rows[15].IsEnabled);
             await Answer(vm.ChangeModelCommand, "ZP-310", () => vm.Tool.Model == "ZP-310");
             Assert.Equal("ZP-310", tool.Model);
+            Assert.Equal("ZP-310", ((Button)rows[1]).Text);
 
             await Answer(vm.ChangeSnCommand, null);
             Assert.Equal(tool.Sn, vm.Tool.Sn);
