@@ -91,12 +91,13 @@ namespace Plugin.BLE.Simulation
             ScanTimeoutElapsed?.Invoke(this, EventArgs.Empty);
         }
 
-        public Task ConnectToDeviceAsync(IDevice device)
+        public async Task ConnectToDeviceAsync(IDevice device)
         {
+            // A radio answers a connect later, from its own thread, never within the call.
+            await Task.Delay(50);
             if (!isOn || !Devices.Contains(device))
                 throw new InvalidOperationException($"Cannot connect to {device.Name}");
             ((SimulatedTool)device).State = DeviceState.Connected;
-            return Task.CompletedTask;
         }
 
         public Task DisconnectDeviceAsync(IDevice device)

@@ -109,6 +109,10 @@ namespace Xamarin.Essentials
         public static Task<PermissionStatus> RequestAsync<TPermission>() where TPermission : BasePermission, new()
             => Task.FromResult(StatusOf<TPermission>());
 
-        public static bool ShouldShowRationale<TPermission>() where TPermission : BasePermission, new() => false;
+        /// <summary>
+        /// As Android: true once the user has denied the permission.
+        /// </summary>
+        public static bool ShouldShowRationale<TPermission>() where TPermission : BasePermission, new()
+            => StatusOf<TPermission>() == PermissionStatus.Denied;
     }
 }

@@ -45,7 +45,7 @@ namespace iPress.Tests
         }
 
         [Theory]
-        [InlineData("denied", "Alert: Permission denied: cannot scan for tools")]
+        [InlineData("denied", "Alert: Scanning for tools needs the location permission\nAlert: Permission denied: cannot scan for tools")]
         [InlineData("off", "Alert: Please turn on Bluetooth")]
         [InlineData("busy", "Alert: Bluetooth is busy scanning")]
         public async Task NoScanWhenItCannotRun(string why, string alert)
@@ -64,7 +64,7 @@ namespace iPress.Tests
             {
                 vm.RefreshToolsCommand.Execute(null);
                 await AppHost.Until(() => !vm.IsBusy);
-                Assert.Equal(alert, Dialogs.Shown.Single());
+                Assert.Equal(alert, string.Join("\n", Dialogs.Shown));
             }
             finally
             {
@@ -137,6 +137,28 @@ namespace iPress.Tests
             await AppHost.Until(() => activity.CurrentPage is ToolListPage);
             Assert.Equal("Alert: Connection lost", Dialogs.Shown.Last());
             Assert.False(vm.IsConnected);
+        }
+
+        [Theory]
+        [InlineData("V1")]
+        [InlineData("HC08")]
+        public async Task FailedConnectGoesBackToTheList(string kind)
+        {
+            var tool = AppHost.AddTool(kind);
+            var (activity, list) = await Scan();
+            var vm = list.Tools.Single(t => t.Id == tool.Id);
+            AppHost.Radio.IsOn = false;
+            try
+            {
+                list.SelectedTool = vm;
+                Assert.Equal(2, Shell.Current.Navigation.NavigationStack.Count);
+                await AppHost.Until(() => activity.CurrentPage is ToolListPage && Shell.Current.Navigation.NavigationStack.Count == 1);
+                Assert.False(vm.IsConnected);
+            }
+            finally
+            {
+                AppHost.Radio.IsOn = true;
+            }
         }
 
         [Fact]
