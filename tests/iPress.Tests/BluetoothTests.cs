@@ -78,6 +78,7 @@ namespace iPress.Tests
         public async Task DetailPageReadsTheToolAndWritesEachKindOfEdit()
         {
             var tool = AppHost.AddTool();
+            tool.RatedPresure = 680;
             var (activity, vm) = await Open(tool);
             var page = activity.Shown<ToolDetailPage>();
             Assert.Equal(tool.Name, page.Title);
@@ -108,6 +109,29 @@ namespace iPress.Tests
             Assert.Equal(45, tool.Count);
             await Answer(vm.MaintainCommand, true, () => vm.Tool.Count == 0);
             Assert.Equal(0, tool.Count);
+
+            // With the rated pressure switch (the fifteenth row) on, the last row shows it.
+            ((Switch)rows[14]).IsToggled = true;
+            await AppHost.Until(() => tool.UseRatedPresure);
+            var ratedPresure = (Button)rows[16];
+            Assert.True(ratedPresure.IsVisible);
+            Assert.Equal("680 Bar", ratedPresure.Text);
+            await Answer(vm.ChangeRatedPresureCommand, "700", () => vm.Tool.RatedPresure == 700);
+            Assert.Equal("700 Bar", ratedPresure.Text);
+
+            // Setup's pressure unit, then back to the Tools page, which reads the tool again.
+            Shell.Current.CurrentItem = Shell.Current.Items[2];
+            ((SetupViewModel)activity.Shown<SetupPage>().BindingContext).PresureUnit = "MPa";
+            try
+            {
+                Shell.Current.CurrentItem = Shell.Current.Items[0];
+                Assert.Same(page, activity.CurrentPage);
+                await AppHost.Until(() => ratedPresure.Text == "70 MPa");
+            }
+            finally
+            {
+                new SetupViewModel().PresureUnit = "Bar";
+            }
         }
 
         /// <summary>

@@ -124,6 +124,7 @@ namespace iPress.Models
         /// Bar.
         /// </summary>
         public int RatedPresure { get; private set; }
+        public string RatedPresureString => Settings.Instance.PresureUnit == "Bar" ? $"{RatedPresure} Bar" : $"{RatedPresure * 0.1:0.#} MPa";
         public string PowerLevel { get; private set; }
         public ToolInfo ToolInfo { get; private set; }
 

@@ -171,6 +171,7 @@ namespace iPress.Views
             // the switch is off.
             ratedPresureButton.SetBinding(VisualElement.IsVisibleProperty, "Tool.UseRatedPresure");
             ratedPresureButton.SetBinding(Button.CommandProperty, nameof(ToolViewModel.ChangeRatedPresureCommand));
+            ratedPresureButton.SetBinding(Button.TextProperty, "Tool.RatedPresureString");
 
             // The order of adding sets the top-to-bottom order on screen.
             details.Children.Add(serviceWarning);
