@@ -35,7 +35,8 @@ namespace Syncfusion.Pdf.Graphics
 
     /// <summary>
     /// Serves font files to PDFsharp: the standard fonts from Debian's fonts-liberation, the CJK
-    /// fonts from fonts-droid-fallback, and TrueType fonts the app hands in as streams.
+    /// font from fonts-arphic-gbsn00lp (a Song face with Simplified Chinese, Latin letters and
+    /// digits, as a CJK standard font has), and TrueType fonts the app hands in as streams.
     /// </summary>
     class FontFiles : IFontResolver
     {
@@ -75,7 +76,7 @@ namespace Syncfusion.Pdf.Graphics
                 if (loaded.TryGetValue(faceName, out var data))
                     return data;
             if (faceName == "CJK")
-                return File.ReadAllBytes(Folder + "droid/DroidSansFallbackFull.ttf");
+                return File.ReadAllBytes(Folder + "arphic-gbsn00lp/gbsn00lp.ttf");
             string file = faceName.EndsWith("Sans") || faceName.EndsWith("Serif") || faceName.EndsWith("Mono") ? faceName + "-Regular" : faceName.Replace("-Bold-Italic", "-BoldItalic");
             return File.ReadAllBytes(Folder + "liberation/" + file + ".ttf");
         }

@@ -53,16 +53,21 @@ namespace iPress.Tests
             Assert.Equal(250, Regex.Matches(text, @"\d+ Bar +\d+ Bar").Count);
         }
 
-        [Fact]
-        public async Task KoreanReportEmbedsTheKoreanFont()
+        [Theory]
+        [InlineData("한국어", "NanumGothic", "압착 보고서")]
+        [InlineData("简体中文", "SungtiL", "压接报告")]
+        public async Task KoreanAndChineseReportsDrawTheirOwnTextAndTheLatin(string language, string font, string title)
         {
-            new SetupViewModel().Language = "한국어";
+            new SetupViewModel().Language = language;
             try
             {
                 var (viewer, pdf) = await Report();
 
-                Assert.Contains("NanumGothic", Encoding.ASCII.GetString(pdf));
-                Assert.Contains("압착 보고서", Text(pdf));
+                int pages = PdfReader.Open(new MemoryStream(pdf), PdfDocumentOpenMode.Import).PageCount;
+                var text = Text(pdf);
+                Assert.Contains(font, Encoding.ASCII.GetString(pdf));
+                Assert.Matches(title + "/Stored\\([0-9a-f]{8}\\)", text);
+                Assert.Equal(Enumerable.Range(1, pages).Select(n => $"{n} / {pages}"), Regex.Matches(text, @"(?m)^\s*(\d+) ?/ ?(\d+)\s*$").Select(m => $"{m.Groups[1]} / {m.Groups[2]}"));
             }
             finally
             {
