@@ -1,4 +1,5 @@
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -54,11 +55,13 @@ namespace iPress.Tests
         }
 
         [Theory]
-        [InlineData("한국어", "NanumGothic", "압착 보고서")]
-        [InlineData("简体中文", "SungtiL", "压接报告")]
-        public async Task KoreanAndChineseReportsDrawTheirOwnTextAndTheLatin(string language, string font, string title)
+        [InlineData("한국어", "NanumGothic", "압착 보고서", @"\d+\. \d+\. \d+\. 오[전후] \d+:\d\d:\d\d")]
+        [InlineData("简体中文", "SungtiL", "压接报告", @"\d+/\d+/\d+ \d+:\d\d:\d\d")]
+        public async Task KoreanAndChineseReportsDrawTheirOwnTextAndTheLatin(string language, string font, string title, string time)
         {
             new SetupViewModel().Language = language;
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = CultureInfo.CurrentUICulture;
             try
             {
                 var (viewer, pdf) = await Report();
@@ -68,9 +71,12 @@ namespace iPress.Tests
                 Assert.Contains(font, Encoding.ASCII.GetString(pdf));
                 Assert.Matches(title + "/Stored\\([0-9a-f]{8}\\)", text);
                 Assert.Equal(Enumerable.Range(1, pages).Select(n => $"{n} / {pages}"), Regex.Matches(text, @"(?m)^\s*(\d+) ?/ ?(\d+)\s*$").Select(m => $"{m.Groups[1]} / {m.Groups[2]}"));
+                Assert.Matches(time + " - " + time, text);
+                Assert.Equal(250, Regex.Matches(text, time + @" +\d+ Bar +\d+ Bar").Count);
             }
             finally
             {
+                CultureInfo.CurrentCulture = culture;
                 new SetupViewModel().Language = "English";
             }
         }

@@ -78,7 +78,9 @@ namespace iPress.Services
             g.DrawString(Resx.AppResources.SN, font, PdfBrushes.Black, new PointF(256, 10));
             g.DrawString(Resx.AppResources.TimeRange, font, PdfBrushes.Black, new PointF(256, 22));
             g.DrawString(Resx.AppResources.ReportTime, font, PdfBrushes.Black, new PointF(256, 34));
-            PdfStandardFont valueFont = new PdfStandardFont(PdfFontFamily.Helvetica, 8, PdfFontStyle.Italic);
+            // Values are in italic Helvetica, but Korean and Chinese dates and names need the
+            // report's own font.
+            PdfFont valueFont = font is PdfStandardFont ? new PdfStandardFont(PdfFontFamily.Helvetica, 8, PdfFontStyle.Italic) : font;
             // Records are sorted by count descending, so the first item is the newest and the last
             // is the oldest. Ranges print as "oldest - newest". With no records, both sides print
             // empty.
@@ -179,6 +181,7 @@ namespace iPress.Services
             {
                 Font = font
             };
+            pdfGrid.Style = tableStyle;
             pdfGrid.DataSource = CreateForceTable(toolinfo);
 
             foreach (PdfGridRow header1 in pdfGrid.Headers)
