@@ -18,11 +18,11 @@ namespace iPress.Services
             {
                 if (_instance == null)
                 {
-                    // A missing, unreadable or malformed config file falls back to default
+                    // A missing, empty, unreadable or malformed config file falls back to default
                     // settings instead of failing.
                     try
                     {
-                        _instance = JsonConvert.DeserializeObject<Settings>(File.ReadAllText(Constants.ConfigPath, Encoding.UTF8));
+                        _instance = JsonConvert.DeserializeObject<Settings>(File.ReadAllText(Constants.ConfigPath, Encoding.UTF8)) ?? new Settings();
                     }
                     catch (Exception)
                     {
