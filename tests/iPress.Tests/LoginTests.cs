@@ -1,3 +1,4 @@
+using System.Linq;
 using System.Threading.Tasks;
 using iPress.Models;
 using iPress.Services;
@@ -24,8 +25,10 @@ namespace iPress.Tests
             await AppHost.Until(() => activity.CurrentPage is LoginPage);
             vm.UserNameText = "anna";
             vm.PasswordText = "s3cret";
-            vm.LoginCommand.Execute(null);
+            var login = ((Grid)activity.Shown<LoginPage>().Content).Children.OfType<Button>().Single();
+            login.Click();
             await AppHost.Until(() => activity.CurrentPage is AboutPage);
+            Assert.False(login.IsEnabled);
 
             Assert.Contains("Alert: Login successful", Dialogs.Shown);
             Assert.Equal("Hello,anna", vm.UserNameDisplay);

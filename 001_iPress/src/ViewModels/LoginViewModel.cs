@@ -39,6 +39,9 @@ namespace iPress.ViewModels
                     OnPropertyChanged(nameof(Role));
                     OnPropertyChanged(nameof(UserName));
                     OnPropertyChanged(nameof(UserNameDisplay));
+                    LoginCommand.ChangeCanExecute();
+                    LogoutCommand.ChangeCanExecute();
+                    NagtaveToLoginCommand.ChangeCanExecute();
                     await PageHelper.AlartAsync(Shell.Current, AppResources.LoginSuccess);
                     await Shell.Current.Navigation.PopAsync();
                 }
@@ -55,6 +58,9 @@ namespace iPress.ViewModels
                 OnPropertyChanged(nameof(Role));
                 OnPropertyChanged(nameof(UserName));
                 OnPropertyChanged(nameof(UserNameDisplay));
+                LoginCommand.ChangeCanExecute();
+                LogoutCommand.ChangeCanExecute();
+                NagtaveToLoginCommand.ChangeCanExecute();
                 await PageHelper.AlartAsync(Shell.Current, AppResources.LogoutSuccess);
             }, () => IsLogged);
         }
