@@ -19,11 +19,11 @@ namespace iPress.ViewModels
         public bool IsLogged { get => LoginService.Instance.IsLoggedIn; }
         public Role Role { get => LoginService.Instance.Role; }
         public Command LoginCommand { get; }
-        public Command NagtaveToLoginCommand { get; }
+        public Command NavigateToLoginCommand { get; }
         public Command LogoutCommand { get; }
         public LoginViewModel()
         {
-            NagtaveToLoginCommand = new Command(async () =>
+            NavigateToLoginCommand = new Command(async () =>
             {
                 UserNameText = null;
                 PasswordText = null;
@@ -41,7 +41,7 @@ namespace iPress.ViewModels
                     OnPropertyChanged(nameof(UserNameDisplay));
                     LoginCommand.ChangeCanExecute();
                     LogoutCommand.ChangeCanExecute();
-                    NagtaveToLoginCommand.ChangeCanExecute();
+                    NavigateToLoginCommand.ChangeCanExecute();
                     await PageHelper.AlartAsync(Shell.Current, AppResources.LoginSuccess);
                     await Shell.Current.Navigation.PopAsync();
                 }
@@ -60,7 +60,7 @@ namespace iPress.ViewModels
                 OnPropertyChanged(nameof(UserNameDisplay));
                 LoginCommand.ChangeCanExecute();
                 LogoutCommand.ChangeCanExecute();
-                NagtaveToLoginCommand.ChangeCanExecute();
+                NavigateToLoginCommand.ChangeCanExecute();
                 await PageHelper.AlartAsync(Shell.Current, AppResources.LogoutSuccess);
             }, () => IsLogged);
         }

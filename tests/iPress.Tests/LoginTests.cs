@@ -21,7 +21,7 @@ namespace iPress.Tests
             var vm = LoginViewModel.Instance;
             Assert.Equal("Not logged in", vm.UserNameDisplay);
 
-            vm.NagtaveToLoginCommand.Execute(null);
+            vm.NavigateToLoginCommand.Execute(null);
             await AppHost.Until(() => activity.CurrentPage is LoginPage);
             vm.UserNameText = "anna";
             vm.PasswordText = "s3cret";
