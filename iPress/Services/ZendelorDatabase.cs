@@ -21,11 +21,11 @@ namespace iPress.Services
         public static readonly AsyncLazy<ZendelorDatabase> Instance = new AsyncLazy<ZendelorDatabase>(async () =>
         {
             var instance = new ZendelorDatabase();
-            CreateTableResult result = await Database.CreateTableAsync<VersionInfo>();
-            result = await Database.CreateTableAsync<LocationRecord>();
-            result = await Database.CreateTableAsync<LoginInfo>();
-            result = await Database.CreateTableAsync<ToolInfo>();
-            result = await Database.CreateTableAsync<ToolForceRecord>();
+            await Database.CreateTableAsync<VersionInfo>();
+            await Database.CreateTableAsync<LocationRecord>();
+            await Database.CreateTableAsync<LoginInfo>();
+            await Database.CreateTableAsync<ToolInfo>();
+            await Database.CreateTableAsync<ToolForceRecord>();
             return instance;
         });
         public ZendelorDatabase()
